@@ -35,6 +35,12 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     public static extern unsafe void* EncodePointer(void* _Ptr);
 
+    [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
+    [SuppressUnmanagedCodeSecurity]
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    public static extern unsafe void* DecodePointer(void* _Ptr);
+
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static unsafe void ReleaseHeldObject(object value)
@@ -190,7 +196,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(c.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     /// <summary>
@@ -229,6 +235,35 @@ namespace RobotStudio.Services.Geometry
 
         public AcisInit()
         {
+        }
+
+        /// <summary>
+        /// The first caller starts the kernel, and its defeaturing part once; each caller is counted.
+        /// </summary>
+        public static void InitializeAcis()
+        {
+            if (_initCount == 0)
+            {
+                Kernel.Start();
+                if (!_defeatureInitialized)
+                {
+                    Kernel.StartDefeaturing();
+                    _defeatureInitialized = true;
+                }
+            }
+            _initCount++;
+        }
+
+        /// <summary>
+        /// The last caller stops the kernel.
+        /// </summary>
+        public static void ShutdownAcis()
+        {
+            _initCount--;
+            if (_initCount == 0)
+            {
+                Kernel.Stop();
+            }
         }
     }
 }
@@ -468,35 +503,35 @@ namespace RobotStudio.Services.Geometry
         public virtual unsafe ABB.Robotics.RobotStudio.Stations.Edge GetEdge(ABB.Robotics.RobotStudio.Stations.Coedge coedge)
         {
             IntPtr entity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)coedge);
-            return Module1.ask((ENTITY*)Module1.bhe((COEDGE*)entity.ToPointer()),
+            return Module1.CreateEdge((ENTITY*)Module1.bhe((COEDGE*)entity.ToPointer()),
                                RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectInstance((RobotStudio.API.Internal.IGeometryObject)coedge));
         }
 
         public virtual unsafe ABB.Robotics.RobotStudio.Stations.Vertex GetEndVertex(ABB.Robotics.RobotStudio.Stations.Coedge coedge)
         {
             IntPtr entity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)coedge);
-            return Module1.asj((ENTITY*)Module1.bhd((COEDGE*)entity.ToPointer()),
+            return Module1.CreateVertex((ENTITY*)Module1.bhd((COEDGE*)entity.ToPointer()),
                                RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectInstance((RobotStudio.API.Internal.IGeometryObject)coedge));
         }
 
         public virtual unsafe ABB.Robotics.RobotStudio.Stations.Vertex GetStartVertex(ABB.Robotics.RobotStudio.Stations.Coedge coedge)
         {
             IntPtr entity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)coedge);
-            return Module1.asj((ENTITY*)Module1.bhc((COEDGE*)entity.ToPointer()),
+            return Module1.CreateVertex((ENTITY*)Module1.bhc((COEDGE*)entity.ToPointer()),
                                RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectInstance((RobotStudio.API.Internal.IGeometryObject)coedge));
         }
 
         public virtual unsafe ABB.Robotics.RobotStudio.Stations.Coedge Next(ABB.Robotics.RobotStudio.Stations.Coedge coedge)
         {
             IntPtr entity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)coedge);
-            return Module1.asv((ENTITY*)Module1.bha((COEDGE*)entity.ToPointer()),
+            return Module1.CreateCoedge((ENTITY*)Module1.bha((COEDGE*)entity.ToPointer()),
                                RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectInstance((RobotStudio.API.Internal.IGeometryObject)coedge));
         }
 
         public virtual unsafe ABB.Robotics.RobotStudio.Stations.Coedge Previous(ABB.Robotics.RobotStudio.Stations.Coedge coedge)
         {
             IntPtr entity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)coedge);
-            return Module1.asv((ENTITY*)Module1.bgz((COEDGE*)entity.ToPointer()),
+            return Module1.CreateCoedge((ENTITY*)Module1.bgz((COEDGE*)entity.ToPointer()),
                                RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectInstance((RobotStudio.API.Internal.IGeometryObject)coedge));
         }
 
@@ -633,14 +668,14 @@ namespace RobotStudio.Services.Geometry
         public virtual unsafe ABB.Robotics.RobotStudio.Stations.Vertex GetStartVertex(ABB.Robotics.RobotStudio.Stations.Edge edge)
         {
             IntPtr entity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)edge);
-            return Module1.asj((ENTITY*)Module1.bcr((EDGE*)entity.ToPointer()),
+            return Module1.CreateVertex((ENTITY*)Module1.bcr((EDGE*)entity.ToPointer()),
                                RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectInstance((RobotStudio.API.Internal.IGeometryObject)edge));
         }
 
         public virtual unsafe ABB.Robotics.RobotStudio.Stations.Vertex GetEndVertex(ABB.Robotics.RobotStudio.Stations.Edge edge)
         {
             IntPtr entity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)edge);
-            return Module1.asj((ENTITY*)Module1.bcq((EDGE*)entity.ToPointer()),
+            return Module1.CreateVertex((ENTITY*)Module1.bcq((EDGE*)entity.ToPointer()),
                                RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectInstance((RobotStudio.API.Internal.IGeometryObject)edge));
         }
 
