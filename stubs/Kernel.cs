@@ -100,11 +100,6 @@ public static unsafe partial class Kernel
         Reach(root).ForEach(e => FreeBlock(e.Block));
     }
 
-    public static void DeleteEntity(ENTITY* entity)
-    {
-        Delete(Get(entity));
-    }
-
     /// <summary>Releases the kept entity blocks.</summary>
     public static void ClearFreeLists()
     {

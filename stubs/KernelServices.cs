@@ -50,17 +50,10 @@ public static unsafe partial class Kernel
 
     // ---- threads ----
 
-    private static readonly HISTORY_STREAM* _defaultStream = NewStream();
+    private static readonly HISTORY_STREAM* _defaultStream = (HISTORY_STREAM*)NativeMemory.AllocZeroed((nuint)sizeof(HISTORY_STREAM));
 
     [ThreadStatic]
     private static IntPtr _threadStream;
-
-    private static HISTORY_STREAM* NewStream()
-    {
-        HISTORY_STREAM* stream = (HISTORY_STREAM*)NativeMemory.AllocZeroed((nuint)sizeof(HISTORY_STREAM));
-        stream->Id = RegisterType();
-        return stream;
-    }
 
     /// <summary>The stream the kernel works with on this thread; null where it is not started here.</summary>
     public static HISTORY_STREAM* ThreadStream

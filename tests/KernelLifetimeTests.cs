@@ -11,6 +11,17 @@ using Xunit;
 
 public unsafe class KernelLifetimeTests
 {
+    private sealed class Progress : IProgressCallback
+    {
+        public bool SupportsCancel { set { } }
+
+        public bool CancelRequested => false;
+
+        public void SetProgress(double progress)
+        {
+        }
+    }
+
     [Fact]
     public void TheKernelRunsWhileAServiceLivesAndStopsAtTheLastShutdown()
     {
@@ -112,7 +123,9 @@ public unsafe class KernelLifetimeTests
         MemoryStream memory = new MemoryStream();
         byte[] data = { 1, 2 };
 
-        Assert.Null(Module1.GetProgressCallback(Module1.AllocProgressCallback(progress)));
+        IProgressCallback callbackObject = new Progress();
+
+        Assert.Same(callbackObject, Module1.GetProgressCallback(Module1.SetProgressCallback(Module1.AllocProgressCallback(progress), callbackObject)));
         Assert.Same(callback, Module1.GetActionCallback(Module1.SetActionCallback(Module1.AllocActionCallback(action), callback)));
         Assert.Same(memory, Module1.GetStream(Module1.SetStream(Module1.AllocStream(stream), memory)));
         Assert.Same(data, Module1.GetByteArray(Module1.SetByteArray(Module1.AllocByteArray(bytes), data)));
