@@ -26,8 +26,6 @@ public static unsafe partial class Kernel
 
     public static bool IsDefeaturingStarted { get; private set; }
 
-    public static bool IsDataExchangeRunning { get; private set; }
-
     public static void Start()
     {
         IsRunning = true;
@@ -43,9 +41,9 @@ public static unsafe partial class Kernel
         IsRunning = false;
     }
 
+    /// <summary>Stops the data-exchange layer. The stand-in has no such layer to start, so nothing is held.</summary>
     public static void StopDataExchange()
     {
-        IsDataExchangeRunning = false;
     }
 
     // ---- threads ----
