@@ -229,18 +229,8 @@ public static unsafe partial class Kernel
 
     private static void BuildBlockFaces(Ent shell, int[] lo, int[] hi)
     {
-        Dictionary<(int, int, int), Ent> vertices = new Dictionary<(int, int, int), Ent>();
+        Dictionary<(double, double, double), Ent> vertices = new Dictionary<(double, double, double), Ent>();
         Dictionary<(Ent, Ent), Ent> edges = new Dictionary<(Ent, Ent), Ent>();
-        Ent VertexAt(int[] p)
-        {
-            if (!vertices.TryGetValue((p[0], p[1], p[2]), out Ent v))
-            {
-                v = New(EntityKind.Vertex, null);
-                v.Position = new double[] { p[0], p[1], p[2] };
-                vertices.Add((p[0], p[1], p[2]), v);
-            }
-            return v;
-        }
         foreach ((int axis, bool high, int u, int v) in _blockFaces)
         {
             int[] origin = (int[])lo.Clone();
@@ -257,7 +247,7 @@ public static unsafe partial class Kernel
                 int[] p = (int[])origin.Clone();
                 p[u] += k == 1 || k == 2 ? hi[u] - lo[u] : 0;
                 p[v] += k >= 2 ? hi[v] - lo[v] : 0;
-                corners[k] = VertexAt(p);
+                corners[k] = VertexAt(vertices, p[0], p[1], p[2]);
             }
             Ent loop = New(EntityKind.Loop, face);
             for (int k = 0; k < 4; k++)
@@ -277,6 +267,18 @@ public static unsafe partial class Kernel
             }
             Ring(loop.Children);
         }
+    }
+
+    /// <summary>The vertex at a point, made the first time the point is asked for.</summary>
+    private static Ent VertexAt(Dictionary<(double, double, double), Ent> vertices, double x, double y, double z)
+    {
+        if (!vertices.TryGetValue((x, y, z), out Ent v))
+        {
+            v = New(EntityKind.Vertex, null);
+            v.Position = new[] { x, y, z };
+            vertices.Add((x, y, z), v);
+        }
+        return v;
     }
 
     private static Ent NewEdge(Ent start, Ent end)
@@ -307,17 +309,7 @@ public static unsafe partial class Kernel
     public static ENTITY_LIST* MakeEdges(params double[][] segments)
     {
         Dictionary<(double, double, double), Ent> vertices = new Dictionary<(double, double, double), Ent>();
-        Ent VertexAt(double x, double y, double z)
-        {
-            if (!vertices.TryGetValue((x, y, z), out Ent v))
-            {
-                v = New(EntityKind.Vertex, null);
-                v.Position = new[] { x, y, z };
-                vertices.Add((x, y, z), v);
-            }
-            return v;
-        }
-        return NewList(segments.Select(s => NewEdge(VertexAt(s[0], s[1], s[2]), VertexAt(s[3], s[4], s[5]))).ToList());
+        return NewList(segments.Select(s => NewEdge(VertexAt(vertices, s[0], s[1], s[2]), VertexAt(vertices, s[3], s[4], s[5]))).ToList());
     }
 
     // ---- topology questions ----
