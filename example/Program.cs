@@ -16,8 +16,8 @@ internal static unsafe class Program
 
     private static int Main(string[] args)
     {
-        int[][] sizes = (args.Length == 2 ? args : new[] { "2,2,2", "1,1,4" }).Select(a => a.Split(',').Select(int.Parse).ToArray()).ToArray();
-        if (sizes.Any(s => s.Length != 3 || s.Any(n => n < 1)))
+        int[][] sizes = (args.Length == 0 ? new[] { "2,2,2", "1,1,4" } : args).Select(a => a.Split(',').Select(p => int.TryParse(p, out int n) ? n : 0).ToArray()).ToArray();
+        if (sizes.Length != 2 || sizes.Any(s => s.Length != 3 || s.Any(n => n < 1)))
         {
             Console.Error.WriteLine("usage: Example [X,Y,Z X,Y,Z]   (two block sizes, whole numbers of at least 1)");
             return 2;
