@@ -89,6 +89,9 @@ public unsafe class GraphTests
 
         Assert.Equal("startVertex", Assert.Throws<ArgumentException>(() => Graph.GetShortestPath(graph, missing, alsoMissing, false)).Message);
         Assert.Equal("endVertex", Assert.Throws<ArgumentException>(() => Graph.GetShortestPath(graph, inGraph, missing, false)).Message);
+        Graph.Delete(MakeGraph(elsewhere));
+        int freeBlocks = Kernel.FreeBlockCount;
         Assert.Throws<GeoException>(() => Graph.GetShortestPath(graph, inGraph, unreachable, true));
+        Assert.Equal(freeBlocks, Kernel.FreeBlockCount);
     }
 }

@@ -37,9 +37,7 @@ public unsafe class KernelLifetimeTests
 
         // A geometry service starts the kernel twice: once itself, once through its converter.
         GeometryService geometry = new GeometryService();
-        ((IDisposable)geometry.Converter).Dispose();
-        Assert.True(Kernel.IsRunning);
-        AcisInit.ShutdownAcis();
+        geometry.Dispose();
         Assert.False(Kernel.IsRunning);
         AcisInit.InitializeAcis();
     }

@@ -359,7 +359,9 @@ namespace RobotStudio.Services.Geometry
             // returned.
             if (Module1.bgo(path) == 0)
             {
-                throw new RobotStudio.API.Internal.GeoException(Module1.bgo(path) != 0 ? 1u : 0u);
+                uint code = Module1.bgo(path) != 0 ? 1u : 0u;
+                Module1.bgq(path);
+                throw new RobotStudio.API.Internal.GeoException(code);
             }
             return new IntPtr(path);
         }
@@ -541,8 +543,8 @@ namespace RobotStudio.Services.Geometry
     }
 
     /// <summary>
-    /// _spaiopInitialized and _progress are static, so all converter instances share them.
-    /// Constructing a new instance resets the flag.
+    /// _progress is static, so all converter instances share it. Each instance keeps its own
+    /// _spaiopInitialized flag.
     /// </summary>
     public class ConverterService : RobotStudio.API.Internal.IApiGeoConverter, IDisposable
     {
@@ -622,7 +624,7 @@ namespace RobotStudio.Services.Geometry
             return uniqueName;
         }
 
-        private static bool _spaiopInitialized;
+        private bool _spaiopInitialized;
         private static ABB.Robotics.RobotStudio.IProgressCallback _progress = null;
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -793,6 +795,11 @@ namespace RobotStudio.Services.Geometry
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
+            if (disposing)
+            {
+                ((IDisposable)_converterService).Dispose();
+                AcisInit.ShutdownAcis();
+            }
         }
 
         /// <summary>
