@@ -227,7 +227,7 @@ internal partial class Module1 {
     /// </summary>
     internal unsafe static NativeBlock8Bytes15* CopyStateTo(NativeBlock24Bytes08* self, NativeBlock8Bytes15* target) {
         NativeBlock8Bytes15* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
@@ -242,14 +242,14 @@ internal partial class Module1 {
 
     internal unsafe static NativeIndexBlock* CopyIndexTo(NativeBlock16Bytes07* self, NativeIndexBlock* target) {
         NativeIndexBlock* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
 
     internal unsafe static NativeRefBlock* CopyRefTo(NativeBlock16Bytes09* self, NativeRefBlock* target) {
         NativeRefBlock* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
@@ -324,7 +324,7 @@ internal partial class Module1 {
 
     internal unsafe static NativeBlock8Bytes06* CopyHandleTo(NativeHandleBlock* self, NativeBlock8Bytes06* target) {
         NativeBlock8Bytes06* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
@@ -383,7 +383,7 @@ internal partial class Module1 {
 
     internal unsafe static NativeBlock8Bytes17* CopyHolderTo(NativeBlock24Bytes10* self, NativeBlock8Bytes17* target) {
         NativeBlock8Bytes17* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
@@ -401,14 +401,14 @@ internal partial class Module1 {
 
     internal unsafe static NativeBlock8Bytes18* CopyStrideTo(NativeBlock24Bytes12* self, NativeBlock8Bytes18* target) {
         NativeBlock8Bytes18* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
 
     internal unsafe static NativeBlock8Bytes16* CopyOffsetTo(NativeBlock24Bytes09* self, NativeBlock8Bytes16* target) {
         NativeBlock8Bytes16* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
@@ -563,8 +563,8 @@ internal partial class Module1 {
     internal unsafe static int ReportRestoreProgress(restore_progress_data* rpd) {
         double progress;
         if (GetRestoreTotal(rpd) > 0L) {
-            double num = (double)GetRestoreDone(rpd);
-            progress = num / (double)GetRestoreTotal(rpd);
+            double num = GetRestoreDone(rpd);
+            progress = num / GetRestoreTotal(rpd);
         } else {
             progress = 0.0;
         }
@@ -574,21 +574,21 @@ internal partial class Module1 {
 
     internal unsafe static NativeBlock8Bytes02* CopyFrameTo(NativeFrameBlock* self, NativeBlock8Bytes02* target) {
         NativeBlock8Bytes02* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
 
     internal unsafe static NativeBlock8Bytes03* CopyIndexStateTo(NativeBlock16Bytes01* self, NativeBlock8Bytes03* target) {
         NativeBlock8Bytes03* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
 
     internal unsafe static NativeBlock8Bytes07* CopyRefStateTo(NativeRefStateBlock* self, NativeBlock8Bytes07* target) {
         NativeBlock8Bytes07* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
@@ -613,7 +613,7 @@ internal partial class Module1 {
     /// </summary>
     internal unsafe static NativeBlock8Bytes19* SetCountPointer(NativeBlock8Bytes19* self, uint* target) {
         NativeBlock8Bytes19* result;
-        (*(long*)(self)) = (long)((long)target);
+        (*(long*)(self)) = (long)target;
         result = self;
         return result;
     }
@@ -682,14 +682,14 @@ internal partial class Module1 {
 
     internal unsafe static NativeLinkBlock* CopyLinkTo(NativeBlock16Bytes08* self, NativeLinkBlock* target) {
         NativeLinkBlock* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }
 
     internal unsafe static NativeBlock8Bytes01* CopyNodeTo(NativeNodeBlock* self, NativeBlock8Bytes01* target) {
         NativeBlock8Bytes01* result;
-        (*(long*)(target)) = (long)((*(long*)(self)));
+        (*(long*)(target)) = (*(long*)(self));
         result = target;
         return result;
     }

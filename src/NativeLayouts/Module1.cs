@@ -338,10 +338,10 @@ namespace RobotStudio.Services.Geometry
             generic_graph* graph = (generic_graph*)acisGraph.ToPointer();
 
             IntPtr startEntity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)startVertex);
-            gvertex* startNode = Module1.bgj(graph, (ENTITY*)(VERTEX*)startEntity.ToPointer());
+            gvertex* startNode = Module1.bgj(graph, (ENTITY*)startEntity.ToPointer());
 
             IntPtr endEntity = RobotStudio.API.Internal.AcisObjectManager.GetGeoObjectEntity((RobotStudio.API.Internal.IGeometryObject)endVertex);
-            gvertex* endNode = Module1.bgj(graph, (ENTITY*)(VERTEX*)endEntity.ToPointer());
+            gvertex* endNode = Module1.bgj(graph, (ENTITY*)endEntity.ToPointer());
 
             if (startNode == null)
             {
