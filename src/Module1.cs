@@ -37,13 +37,11 @@ internal partial class Module1 {
                     result = -1;
                     return result;
                 } else {
-                    int i;
                     if (level == 2) {
-                        i = ATTRIB_ADESK_TYPE;
+                        result = ATTRIB_ADESK_TYPE;
                     } else {
-                        i = GetBaseAttribType(((ATTRIB*)(self)), level);
+                        result = GetBaseAttribType(((ATTRIB*)(self)), level);
                     }
-                    result = i;
                     return result;
                 }
             }
@@ -117,13 +115,11 @@ internal partial class Module1 {
                     result = -1;
                     return result;
                 } else {
-                    int i;
                     if (level == 3) {
-                        i = ATTRIB_COLOR_ADESK_TYPE;
+                        result = ATTRIB_COLOR_ADESK_TYPE;
                     } else {
-                        i = GetAttribType(((ATTRIB_ADESK*)(self)), level);
+                        result = GetAttribType(((ATTRIB_ADESK*)(self)), level);
                     }
-                    result = i;
                     return result;
                 }
             }
@@ -179,13 +175,11 @@ internal partial class Module1 {
                     result = -1;
                     return result;
                 } else {
-                    int i;
                     if (level == 3) {
-                        i = ATTRIB_TRUECOLOR_ADESK_TYPE;
+                        result = ATTRIB_TRUECOLOR_ADESK_TYPE;
                     } else {
-                        i = GetAttribType(((ATTRIB_ADESK*)(self)), level);
+                        result = GetAttribType(((ATTRIB_ADESK*)(self)), level);
                     }
-                    result = i;
                     return result;
                 }
             }
@@ -674,9 +668,7 @@ internal partial class Module1 {
     /// Adds the body's definition to partDef before the Body wrapper is built for pInstance.
     /// </summary>
     internal unsafe static Body GetNewBody(BODY* pAcisBody, GeoPart partDef, GraphicComponent pInstance) {
-        IntPtr p = new IntPtr(pAcisBody);
-        BodyDefinition bodyDefinition = AcisObjectManager.GetBodyDefinition(p);
-        partDef.AddBody(bodyDefinition);
+        partDef.AddBody(AcisObjectManager.GetBodyDefinition(new IntPtr(pAcisBody)));
         return CreateBody((ENTITY*)pAcisBody, pInstance);
     }
 
@@ -848,18 +840,15 @@ internal partial class Module1 {
     internal static void ThrowNestedException(Exception innerException, Exception nestedException) {
         // Keeps both the failure that stopped the load and the one raised while cleaning up, so
         // neither is lost.
-        ModuleLoadExceptionHandlerException ex = new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
-        throw ex;
+        throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage) {
-        ModuleLoadException ex = new ModuleLoadException(errorMessage);
-        throw ex;
+        throw new ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadExceptionWithInner(string errorMessage, Exception innerException) {
-        ModuleLoadException ex = new ModuleLoadException(errorMessage, innerException);
-        throw ex;
+        throw new ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterUninitializer(EventHandler handler) {
