@@ -840,7 +840,7 @@ internal partial class Module1 {
     internal static void ThrowNestedException(Exception innerException, Exception nestedException) {
         // Keeps both the failure that stopped the load and the one raised while cleaning up, so
         // neither is lost.
-        throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new ModuleLoadExceptionHandlerException(ModuleLoadException.Nested, innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage) {

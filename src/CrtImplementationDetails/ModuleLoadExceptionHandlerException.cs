@@ -49,7 +49,7 @@ namespace CrtImplementationDetails
 			{
 				text2 = string.Empty;
 			}
-			return string.Format("\n{0}: {1}\n--- Start of primary exception ---\n{2}\n--- End of primary exception ---\n\n--- Start of nested exception ---\n{3}\n--- End of nested exception ---\n", new object[]
+			return string.Format(formatString, new object[]
 			{
 				base.GetType(),
 				(this.Message != null) ? this.Message : string.Empty,
