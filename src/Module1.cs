@@ -446,14 +446,14 @@ internal partial class Module1 {
         // Resets the list cursor so the walk starts at the first entry, not where an earlier walk
         // over the same list stopped.
         InitEntityIteration(el);
-        int num = 0;
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        int index = 0;
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                array[num] = CreateEdge(ptr, gc);
-                num++;
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                array[index] = CreateEdge(entity, gc);
+                index++;
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = array;
         return result;
@@ -463,14 +463,14 @@ internal partial class Module1 {
         Vertex[] result;
         Vertex[] array = new Vertex[GetEntityCount(el)];
         InitEntityIteration(el);
-        int num = 0;
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        int index = 0;
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                array[num] = CreateVertex(ptr, gc);
-                num++;
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                array[index] = CreateVertex(entity, gc);
+                index++;
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = array;
         return result;
@@ -483,12 +483,12 @@ internal partial class Module1 {
         List<Shell> result;
         List<Shell> list = new List<Shell>();
         InitEntityIteration(el);
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                list.Add(CreateShell(ptr, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                list.Add(CreateShell(entity, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = list;
         return result;
@@ -498,12 +498,12 @@ internal partial class Module1 {
         List<Wire> result;
         List<Wire> list = new List<Wire>();
         InitEntityIteration(el);
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                list.Add(CreateWire(ptr, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                list.Add(CreateWire(entity, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = list;
         return result;
@@ -513,12 +513,12 @@ internal partial class Module1 {
         List<Face> result;
         List<Face> list = new List<Face>();
         InitEntityIteration(el);
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                list.Add(CreateFace(ptr, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                list.Add(CreateFace(entity, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = list;
         return result;
@@ -528,12 +528,12 @@ internal partial class Module1 {
         List<Edge> result;
         List<Edge> list = new List<Edge>();
         InitEntityIteration(el);
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                list.Add(CreateEdge(ptr, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                list.Add(CreateEdge(entity, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = list;
         return result;
@@ -557,8 +557,8 @@ internal partial class Module1 {
     internal unsafe static int ReportRestoreProgress(restore_progress_data* rpd) {
         double progress;
         if (GetRestoreTotal(rpd) > 0L) {
-            double num = GetRestoreDone(rpd);
-            progress = num / GetRestoreTotal(rpd);
+            double done = GetRestoreDone(rpd);
+            progress = done / GetRestoreTotal(rpd);
         } else {
             progress = 0.0;
         }
@@ -616,12 +616,12 @@ internal partial class Module1 {
         List<Coedge> result;
         List<Coedge> list = new List<Coedge>();
         InitEntityIteration(el);
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                list.Add(CreateCoedge(ptr, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                list.Add(CreateCoedge(entity, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = list;
         return result;
@@ -638,12 +638,12 @@ internal partial class Module1 {
         List<Loop> result;
         List<Loop> list = new List<Loop>();
         InitEntityIteration(el);
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                list.Add(CreateLoop(ptr, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                list.Add(CreateLoop(entity, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = list;
         return result;
@@ -653,12 +653,12 @@ internal partial class Module1 {
         List<Vertex> result;
         List<Vertex> list = new List<Vertex>();
         InitEntityIteration(el);
-        ENTITY* ptr = NextEntity(el);
-        if (ptr != null) {
+        ENTITY* entity = NextEntity(el);
+        if (entity != null) {
             do {
-                list.Add(CreateVertex(ptr, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
-                ptr = NextEntity(el);
-            } while (ptr != null);
+                list.Add(CreateVertex(entity, AcisObjectManager.GetGeoObjectInstance(pGeoObj)));
+                entity = NextEntity(el);
+            } while (entity != null);
         }
         result = list;
         return result;
@@ -973,11 +973,11 @@ internal partial class Module1 {
         // A domainInitialized of 0 means there is nothing to undo. The Exchange lets only the
         // first caller through, so a repeated unload event cannot decrement the count twice.
         if (Module1.domainInitialized != 0 && Interlocked.Exchange(ref Module1.exitStarted, 1) == 0) {
-            bool flag = Interlocked.Decrement(ref Module1.moduleRefCount) == 0;
+            bool lastReference = Interlocked.Decrement(ref Module1.moduleRefCount) == 0;
             // The app exit callback runs on every accepted unload. The process-wide callbacks run
             // only when this decrement brings the count to zero.
             Module1.RunAppExitCallback();
-            if (flag) {
+            if (lastReference) {
                 Module1.RunProcessExitCallbacks();
             }
         }
@@ -992,9 +992,9 @@ internal partial class Module1 {
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     internal unsafe static void ReleaseAfterFailure(LanguageSupport* self, Exception innerException) {
         try {
-            bool flag = Interlocked.Decrement(ref Module1.moduleRefCount) == 0;
+            bool lastReference = Interlocked.Decrement(ref Module1.moduleRefCount) == 0;
             Module1.RunAppExitCallback();
-            if (flag) {
+            if (lastReference) {
                 Module1.RunProcessExitCallbacks();
             }
         } catch (Exception nestedException) {
@@ -1026,7 +1026,7 @@ internal partial class Module1 {
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
     internal unsafe static void LoadModule(LanguageSupport* self) {
-        bool flag = false;
+        bool referenceTaken = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try {
             // Later stages such as InitDefaultAppDomain and RegisterUnloadEvents overwrite this
@@ -1035,24 +1035,24 @@ internal partial class Module1 {
             Module1.SetErrorMessage(((ErrorHandle*)(self)), "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The increment sits in the finally of an empty try inside a constrained region. This
-            // way a thread abort cannot land between raising the count and setting flag.
+            // way a thread abort cannot land between raising the count and setting referenceTaken.
             try {
             } finally {
                 Interlocked.Increment(ref Module1.moduleRefCount);
-                flag = true;
+                referenceTaken = true;
             }
             Module1.InitializeModule(self);
         } catch (Exception innerException) {
-            // flag is true only if the increment happened. This keeps a failure before that point
-            // from giving back a reference that was never taken.
-            if (flag) {
+            // referenceTaken is true only if the increment happened. This keeps a failure before
+            // that point from giving back a reference that was never taken.
+            if (referenceTaken) {
                 Module1.ReleaseAfterFailure(self, innerException);
             }
             // The message read here is the one from the last stage reached, and the original
             // exception is kept as the inner exception.
             Module1.ThrowModuleLoadExceptionWithInner(Module1.GetErrorMessage(((ErrorHandle*)(self))), innerException);
         } catch {
-            if (flag) {
+            if (referenceTaken) {
                 Module1.ReleaseAfterFailure(self, null);
             }
             Module1.ThrowModuleLoadExceptionWithInner(Module1.GetErrorMessage(((ErrorHandle*)(self))), null);
